@@ -1,0 +1,9 @@
+using System;
+
+namespace CYRARIX.BGP
+{
+    public interface IBgpRequest
+    {
+        void DoRequest(string curUrl, string type, BgpParam param, System.Action<int, string, BgpResponse> bgpBack);
+    }
+}

@@ -1,0 +1,5 @@
+namespace CYRARIX
+{
+    public class CYRARIXClient : CYRARIXClientPC {
+    }
+}

@@ -1,0 +1,4 @@
+namespace CYRARIX
+{
+	public delegate void RequestBack(int code, string msg, FNParam data, RequestBack requestBack);
+}
