@@ -29,12 +29,12 @@ namespace CYRARIX
             return false;
         }
 
-        public void DoRequest(string curUrl, string type, CYRARIX.BGP.BgpParam bgpParam, Action<int, string, CYRARIX.BGP.BgpResponse> bgpBack)
+        public void DoRequest(string curUrl, string type, BGP.BgpParam bgpParam, Action<int, string, BGP.BgpResponse> bgpBack)
         {
             FNParam fNEntity = bgpParam.GetParamObj(FNPCDD.DD("SnBqawrE")) as FNParam;
 
             int[] retryDelay;
-            if (type.Equals(CYRARIX.BGP.BgpCode.TYPE_MAIN_L0))
+            if (type.Equals(BGP.BgpCode.TYPE_MAIN_L0))
             {
                 object retryDelayObj = bgpParam.GetParamObj(FNPCDD.DD("wa8vZ1ZPNaB2"));
                 if (retryDelayObj != null)
@@ -54,7 +54,7 @@ namespace CYRARIX
             FNPCNetBackRaw fnBack = new FNPCNetBackRaw(
                 (code, msg, data) =>
                 {
-                    CYRARIX.BGP.BgpResponse resp = new CYRARIX.BGP.BgpResponse();
+                    BGP.BgpResponse resp = new BGP.BgpResponse();
                     if (data != null)
                     {
                         object respObj = ((FNEntity)data).getObj("_fn_response");
@@ -72,22 +72,22 @@ namespace CYRARIX
                         resp.data = ((FNEntity)data)["_fn_response_data"];
                         if (IsFailedResponse((string)data))
                         {
-                            resp.state = CYRARIX.BGP.BgpCode.FAIL;
+                            resp.state = BGP.BgpCode.FAIL;
                             resp.msg = FNPCDD.DD("bVJoqt9COLhoOLQCUtz");
                         }
                         else
                         {
-                            resp.state = CYRARIX.BGP.BgpCode.SUCC;
+                            resp.state = BGP.BgpCode.SUCC;
                             resp.msg = FNPCDD.DD("bVJoqt9COLhoOL74");
                         }
                     }
                     else if (resp.httpCode == 401L || resp.httpCode == 403L || resp.httpCode == 404L)
                     {
-                        resp.state = CYRARIX.BGP.BgpCode.CANCEL;
+                        resp.state = BGP.BgpCode.CANCEL;
                     }
                     else
                     {
-                        resp.state = CYRARIX.BGP.BgpCode.FAIL;
+                        resp.state = BGP.BgpCode.FAIL;
                     }
                     if (bgpBack != null)
                     {
@@ -101,7 +101,7 @@ namespace CYRARIX
 
             try
             {
-                if (bgpParam.method.Equals(CYRARIX.BGP.BgpParam.POST))
+                if (bgpParam.method.Equals(BGP.BgpParam.POST))
                 {
                     fnNet.Post(FNPCGlobalBehaviour.Instance, curUrl, fNEntity, fnBack);
                 }
@@ -114,8 +114,8 @@ namespace CYRARIX
             {
                 string excMs = exception.GetType()?.ToString() + FNPCDD.DD("Ixn") + exception.Message;
                 FNPCLog.LogAlways(FNPCDD.DD("Rg4ICNlEIefJYLk") + excMs);
-                CYRARIX.BGP.BgpResponse response = new CYRARIX.BGP.BgpResponse();
-                response.state = CYRARIX.BGP.BgpCode.FAIL;
+                BGP.BgpResponse response = new BGP.BgpResponse();
+                response.state = BGP.BgpCode.FAIL;
                 response.msg = excMs;
                 response.httpCode = -1;
                 response.data = "";

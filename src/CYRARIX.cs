@@ -42,7 +42,7 @@ namespace CYRARIX
             
             internal static void Init<T>() where T: FNClient {
                 if (Instance == null) {
-                    var go = new GameObject(FNPCDD.DD("CYRARIX_") + typeof(T));
+                    var go = new GameObject(FNPCDD.DD("AfhWAJ00trT") + typeof(T));
                     var holder = go.AddComponent<FNCallbackHolder>();
                     DontDestroyOnLoad(go);
                     setCallbackDefault(holder.OnCallbackFN, go.name);

@@ -19,7 +19,7 @@ namespace CYRARIX
             if (_invoker != null) {
                 _invoker.onCallbackDefault(jsonStr);
             } else {
-                FNPCLog.LogAlways(GetType().Name + FNPCDD.DD(" invoke: ") + jsonStr);
+                FNPCLog.LogAlways(GetType().Name + FNPCDD.DD("OLhiqV74Y1kE") + jsonStr);
             }
         }
 

@@ -20,14 +20,14 @@ namespace CYRARIX
         public static string VERSION = "1.1.18";
         public static string BUILD = "20231020";
 
-        public static string KEY_clientSecret = FNPCDD.DD("");
+        public static string KEY_clientSecret = FNPCDD.DD("yw9vYtHC5wJlbVJC");
         public static string KEY_currencyCode = FNPCDD.DD("yuJNbVJiyuhcUwjh");
         public static string KEY_defaultCurrencyCode = FNPCDD.DD("");
         public static string KEY_specLang = FNPCDD.DD("buShyC9QUVb");
         public static string KEY_oauthToken = FNPCDD.DD("UwrfqLQ5Uw2hUE");
         public static string KEY_autoStr = FNPCDD.DD("yaJCUfPCbE");
 
-        public static string KEY_advertising_id = FNPCDD.DD("");
+        public static string KEY_advertising_id = FNPCDD.DD("ytjwYa0C6aPvUVqm6tA");
         public static string KEY_utm_campaign = FNPCDD.DD("qaj2awPQUaSQ6tqi");
         public static string KEY_utm_source = FNPCDD.DD("qaj2auPpqa0lYA");
         public static string KEY_rawlog2 = FNPCDD.DD("bVruUL78dE");
@@ -40,20 +40,20 @@ namespace CYRARIX
         public static string KEY_gameDir = FNPCDD.DD("Ywr2Y5jvbE");
 
         // platform params
-        public static string KEY_hwConversionIdMap = FNPCDD.DD("");
-        public static string KEY_hwTwitterConvIdMap = FNPCDD.DD("");
-        public static string KEY_hwJustMktsLog = FNPCDD.DD("");
-        public static string KEY_hwIncludeMktsLog = FNPCDD.DD("");
-        public static string KEY_hwExcludeMktsLog = FNPCDD.DD("");
+        public static string KEY_hwConversionIdMap = FNPCDD.DD("6eqcUwHwYa0o6t7iWtjPyan");
+        public static string KEY_hwTwitterConvIdMap = FNPCDD.DD("6eq5qwhCqLJNAw7iqKhK1trz");
+        public static string KEY_hwJustMktsLog = FNPCDD.DD("6eqGqaPC1t2CbC9pYz");
+        public static string KEY_hwIncludeMktsLog = FNPCDD.DD("6eq0UVPXqtjh1t2CbC9pYz");
+        public static string KEY_hwExcludeMktsLog = FNPCDD.DD("6eqrFLPXqtjh1t2CbC9pYz");
         public static string KEY_hwJustLauncherLog = FNPCDD.DD("6eqGqaPC1LrfUVPkYa0dUwb");
-        public static string KEY_hwIncludeLauncherLog = FNPCDD.DD("");
-        public static string KEY_hwExcludeLauncherLog = FNPCDD.DD("");
+        public static string KEY_hwIncludeLauncherLog = FNPCDD.DD("6eq0UVPXqtjh1LrfUVPkYa0dUwb");
+        public static string KEY_hwExcludeLauncherLog = FNPCDD.DD("6eqrFLPXqtjh1LrfUVPkYa0dUwb");
         public static string KEY_google = FNPCDD.DD("Yw7pYw9h");
         public static string KEY_facebook = FNPCDD.DD("");
         public static string KEY_twitter = FNPCDD.DD("qeqvqejhbE");
         public static string KEY_vk_moments = FNPCDD.DD("qV2mUt72YtHCbz");
-        public static string KEY_hwExcludeInnerEventLog = FNPCDD.DD("");
-        public static string KEY_hwEventNameConvertMap = FNPCDD.DD("");
+        public static string KEY_hwExcludeInnerEventLog = FNPCDD.DD("6eqrFLPXqtjhWtHiYa0rqVJiqR9pYz");
+        public static string KEY_hwEventNameConvertMap = FNPCDD.DD("6eqrqVJiqRHQUtJcUwHwYa0C1trz");
         public static string KEY_hwLevelLogList = FNPCDD.DD("6eqdYaYhUR9pYC9vbuA");
         public static string KEY_hwPayUrl = FNPCDD.DD("6eqAyahJbVz");
 
@@ -68,7 +68,7 @@ namespace CYRARIX
 
         public static FNParam GetInitParam()
         {
-            object ret = FNPCRefUtil.InvokeStatic(FNPCDD.DD(""), FNPCDD.DD(""), new object[] { });
+            object ret = FNPCRefUtil.InvokeStatic(FNPCDD.DD("AfhWAJ00txHL1hPRWfSc"), FNPCDD.DD("YwJCWtHvqrSQbVr2"), new object[] { });
             if (ret != null && typeof(FNParam).IsAssignableFrom(ret.GetType()))
             {
                 return (FNParam)ret;

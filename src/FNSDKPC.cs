@@ -24,8 +24,8 @@ namespace CYRARIX
             }
             FNSDKPC.param = param;
             
-            FNPCLog.LogAlways(FNPCDD.DD("jKH1jR2AANSw") + VERSION + FNPCDD.DD("_") + BUILD);
-            FNPCLog.LogAlways(FNPCDD.DD("INIT_PARAM: ") + param.toJson());
+            FNPCLog.LogAlways(FNPCDD.DD("jKH1jR2AANSw") + VERSION + FNPCDD.DD("az") + BUILD);
+            FNPCLog.LogAlways(FNPCDD.DD("W5H0Jr7AAJ0S11kE") + param.toJson());
             
             FNPCGlobalBehaviour.Instance.Init();
             // ------------ inner ----------
@@ -37,11 +37,11 @@ namespace CYRARIX
             String error = parseAdapterToInitialization(param);
             FNBack callbackWrapper = CYRARIXClientPCImpl.GetInitBackWrapper(callback);
             if (!String.IsNullOrEmpty(error)) {
-                FNPCLog.LogAlways(FNPCDD.DD("init error: ") + error);
+                FNPCLog.LogAlways(FNPCDD.DD("6tHvqxShb80pblkE") + error);
                 callbackWrapper(-1, error, param);
             } else {
                 // init platform sdk
-                CYRARIX.invoke(FNPCDD.DD(""), param, callbackWrapper);
+                CYRARIX.invoke(FNPCDD.DD("6tHvqn"), param, callbackWrapper);
             }
         }
 
@@ -57,9 +57,9 @@ namespace CYRARIX
         private static FNPCAbsAdapter reflectAdapter(String adapterClassName, out String errMsg) {
             Type clazz = null;
             try {
-                clazz = Type.GetType(FNPCDD.DD("jKH1jRXi") + adapterClassName);
+                clazz = Type.GetType(FNPCDD.DD("AfhWAJ00txg") + adapterClassName);
             } catch (Exception e) {
-                errMsg = FNPCDD.DD("reflect Type(") + adapterClassName + FNPCDD.DD(") error: ") + e.GetType() + FNPCDD.DD("Ixn") + e.Message;
+                errMsg = FNPCDD.DD("bVJVULJlqxS5FaShGn") + adapterClassName + FNPCDD.DD("GWShb80pblkE") + e.GetType() + FNPCDD.DD("Ixn") + e.Message;
                 return null;
             }
             if (clazz == null) {
@@ -82,7 +82,7 @@ namespace CYRARIX
                     }
                 }
             } catch (Exception e) {
-                errMsg = FNPCDD.DD("yu0hyajhOn") + adapterClassName + FNPCDD.DD(" error: ") + e.GetType() + FNPCDD.DD("Ixn") + e.Message;
+                errMsg = FNPCDD.DD("yu0hyajhOn") + adapterClassName + FNPCDD.DD("OLJNbV7N3Mn") + e.GetType() + FNPCDD.DD("Ixn") + e.Message;
                 return null;
             }
             errMsg = FNPCDD.DD("yu0hyajhOn") + adapterClassName + FNPCDD.DD("OLhibujQUVPhOLYQ6tz");
@@ -101,7 +101,7 @@ namespace CYRARIX
                 adapterClass.AddRange(adapterClass0);
             }
             
-            var adapterClassKeyVal = FNPCUtil.GetParamGuessKV(param, FNPCDD.DD("_adapter_"), FNPCDD.DD("_adp_"));
+            var adapterClassKeyVal = FNPCUtil.GetParamGuessKV(param, FNPCDD.DD("awrKyaSCYa0m"), FNPCDD.DD("awrKbrT"));
             if (!String.IsNullOrEmpty(adapterClassKeyVal)) {
                 if (adapterClass == null) {
                     adapterClass = new List<String>();
@@ -136,7 +136,7 @@ namespace CYRARIX
                         adapters.Add(adp);
                     } else {
                         if (isInner(adpName)) {
-                            return FNPCDD.DD("HyMUHUisHUVoHy+zAtjQbejhbitKXFMCv1kE") + error + FNPCDD.DD(", name = ") + adpName + FNPCDD.DD("!");
+                            return FNPCDD.DD("HyMUHUisHUVoHy+zAtjQbejhbitKXFMCv1kE") + error + FNPCDD.DD("IxSiytfhOcCE") + adpName + FNPCDD.DD("OA");
                         } else {
                             FNPCLog.Error(FNPCDD.DD("yu0hyajhOLrKyaSCYaOEYa0NUuOsOn") + error);
                         }
@@ -157,7 +157,7 @@ namespace CYRARIX
                     initAdapter = adp;
                     hasAdapter  = true;
                 }
-                FNPCLog.LogAlways(FNPCDD.DD("Add Adapter: ") + adpClassName);
+                FNPCLog.LogAlways(FNPCDD.DD("AtjKORrKyaSCYaOsOn") + adpClassName);
                 CYRARIXClientPCImpl.Add(adp);
             }
 
@@ -175,7 +175,7 @@ namespace CYRARIX
                 FNGlobalData.Put(FNKey.KEY_sdkVersion, sdkVersion);
                 FNGlobalData.Put(FNKey.KEY_sdkVersionRaw, sdkVersion);
             } catch (Exception e) {
-                FNPCLog.LogAlways(FNPCDD.DD("YwJCOeSXyaAEqVJNbwhpUMSVythXOxE") + initAdapter.GetType().Name + FNPCDD.DD(" VERSION_PLATFORM error: ") + e.GetType() + FNPCDD.DD("Ixn") + e.Message);
+                FNPCLog.LogAlways(FNPCDD.DD("YwJCOeSXyaAEqVJNbwhpUMSVythXOxE") + initAdapter.GetType().Name + FNPCDD.DD("OrYr5hP01CHm5R9SJRYB5KCEYa0NUuOsOn") + e.GetType() + FNPCDD.DD("Ixn") + e.Message);
             }
 
             return FNPCDD.DD("");

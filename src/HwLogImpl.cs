@@ -42,8 +42,8 @@ namespace CYRARIX
         private Dictionary<string, int> onceTemporaryMap = new Dictionary<string, int>();
 
         private static string loginDaysSaveKey = FNPCDD.DD("UuSmYLrCYA");
-        private static string roleLoginDaysSaveKey = FNPCDD.DD("");
-        private static string selectServerSaveKey = FNPCDD.DD("");
+        private static string roleLoginDaysSaveKey = FNPCDD.DD("bV7XY59pYwhijLrHbfPQqVJIYaK");
+        private static string selectServerSaveKey = FNPCDD.DD("bwJXYtPC5wJNqVJN5wrwY52hFA");
 
 
 

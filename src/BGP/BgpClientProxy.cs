@@ -235,7 +235,7 @@ namespace CYRARIX.BGP
                 map.Add(FNPCDD.DD("qa0X"), url);
                 map.Add(FNPCDD.DD("UtrvUh7KUwfQ6tg"), _bgpLinker.GetHost(url));
                 map.Add(FNPCDD.DD("qLh2YA"), response.time.ToString());
-                map.Add(FNPCDD.DD(""), response.exception == null ? "" : response.exception.GetType().Name);
+                map.Add(FNPCDD.DD("YaQlYaSC6t7i"), response.exception == null ? "" : response.exception.GetType().Name);
                 map.Add(FNPCDD.DD("bVJobL7ibw5"), _bgpLinker.MapToJsonStr(response.ToMap()));
                 _mapBgpLogInfo = map;
             } else {
@@ -245,10 +245,10 @@ namespace CYRARIX.BGP
                     map = new Dictionary<string,string>();
                 }
                 map.Add(FNPCDD.DD("bh7lUwjh"), response.httpCode.ToString());
-                map.Add(FNPCDD.DD(""), GetErrMsg(errCode));
-                map.Add(FNPCDD.DD(""), url);
-                map.Add(FNPCDD.DD(""), _bgpLinker.GetHost(url));
-                map.Add(FNPCDD.DD(""), response.time.ToString());
+                map.Add(FNPCDD.DD("bh72bwb"), GetErrMsg(errCode));
+                map.Add(FNPCDD.DD("bh7fbVz"), url);
+                map.Add(FNPCDD.DD("bh7kUuPC"), _bgpLinker.GetHost(url));
+                map.Add(FNPCDD.DD("bh7C6tfh"), response.time.ToString());
                 map.Add(FNPCDD.DD("bh7hFeSC"), response.exception == null ? "" : response.exception.GetType().Name);
                 map.Add(FNPCDD.DD("bh7NYaPzUwHoYA"), _bgpLinker.MapToJsonStr(response.ToMap()));
             }

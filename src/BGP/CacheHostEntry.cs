@@ -8,9 +8,9 @@ namespace CYRARIX.BGP
 
         public static readonly string FN_CACHE_HOST = FNPCDD.DD("YVHmyVqzawPQywQhawQpbuA");
 
-        public static readonly string FN_SAVE_DATE = FNPCDD.DD("");
+        public static readonly string FN_SAVE_DATE = FNPCDD.DD("YVHmbwrwYJ7Kyajh");
 
-        public static readonly string FN_SAVE_TIME_OUT = FNPCDD.DD("");
+        public static readonly string FN_SAVE_TIME_OUT = FNPCDD.DD("YVHmbwrwYJ7C6tfhaw7fqn");
 
         public string mainHost;
 

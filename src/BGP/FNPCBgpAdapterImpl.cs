@@ -77,7 +77,7 @@ namespace CYRARIX.BGP
         {
             FNParam pParam = new FNParam();
             pParam[key] = value;
-            CYRARIXWrapper.invoke(FNPCDD.DD(""), pParam, delegate(int code, string msg, string data)
+            CYRARIXWrapper.invoke(FNPCDD.DD("bwrwY59pywrXjLrCyA"), pParam, delegate(int code, string msg, string data)
             {
             });
         }
@@ -88,7 +88,7 @@ namespace CYRARIX.BGP
             paramKeys[key] = "";
             string ret = "";
             System.Threading.Tasks.TaskCompletionSource<string> tcs = new System.Threading.Tasks.TaskCompletionSource<string>();
-            CYRARIXWrapper.invoke(FNPCDD.DD(""), paramKeys, delegate(int code, string msg, string data)
+            CYRARIXWrapper.invoke(FNPCDD.DD("YwJC1L7lyt9RyajQ"), paramKeys, delegate(int code, string msg, string data)
             {
                 FNParam ref_data = (FNParam)data;
                 ret = ref_data[key];
@@ -101,7 +101,7 @@ namespace CYRARIX.BGP
         {
             FNParam pParam = new FNParam();
             pParam[key] = "";
-            CYRARIXWrapper.invoke(FNPCDD.DD(""), pParam, delegate(int code, string msg, string data)
+            CYRARIXWrapper.invoke(FNPCDD.DD("bVJ2UuYh1L7lyt9RyajQ"), pParam, delegate(int code, string msg, string data)
             {
             });
         }

@@ -1,0 +1,88 @@
+using System;
+using System.IO.MemoryMappedFiles;
+using System.Text;
+using System.Threading;
+
+namespace CYRARIX
+{
+    /// <summary>
+    /// A named shared-memory block that the launcher writes its reply into.
+    /// </summary>
+    public class ShareMem
+    {
+        private const int SIZE = 64 * 1024;
+
+        private MemoryMappedFile _file;
+        private String _error;
+        private volatile bool _closed;
+
+        public void Create(String name, Action<int, String> back)
+        {
+            try
+            {
+                _file = MemoryMappedFile.CreateOrOpen(name, SIZE);
+                back?.Invoke(1, "share mem created: " + name);
+            }
+            catch (Exception e)
+            {
+                _error = "share mem " + name + " error: " + e.Message;
+                back?.Invoke(-1, _error);
+            }
+        }
+
+        // hands on each new text found; where no block could be made, its error, once
+        public void ReadText(long timeoutMs, bool isOnce, Action<String> back, int intervalMs)
+        {
+            var thread = new Thread(() =>
+            {
+                if (_file == null)
+                {
+                    back?.Invoke(_error);
+                    return;
+                }
+                String last = "";
+                long end = FNPCUtil.GetMilliseconds() + timeoutMs;
+                while (!_closed && FNPCUtil.GetMilliseconds() < end)
+                {
+                    String text = Read();
+                    if (text.Length > 0 && text != last)
+                    {
+                        last = text;
+                        back?.Invoke(text);
+                        if (isOnce)
+                        {
+                            return;
+                        }
+                    }
+                    Thread.Sleep(intervalMs);
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        private String Read()
+        {
+            try
+            {
+                using (MemoryMappedViewAccessor view = _file.CreateViewAccessor(0, SIZE))
+                {
+                    var bytes = new byte[SIZE];
+                    view.ReadArray(0, bytes, 0, SIZE);
+                    int length = Array.IndexOf(bytes, (byte)0);
+                    return Encoding.UTF8.GetString(bytes, 0, length < 0 ? SIZE : length);
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                return "";
+            }
+        }
+
+        public void Close()
+        {
+            _closed = true;
+            _file?.Dispose();
+        }
+    }
+}
