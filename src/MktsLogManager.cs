@@ -291,7 +291,7 @@ namespace CYRARIX
             }
             else
             {
-                string str = FNPCDD.DD("");
+                string str = FNPCDD.DD("UVTEULrfUVPkYaOEqwhiYL7uOLHQUt5");
                 FNPCLog.Log(FNPCDD.DD("bwJiYxSCUNSXyaJiywQhbMSlytHlYtzXOn") + str);
                 return str;
             }

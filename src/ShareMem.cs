@@ -13,7 +13,6 @@ namespace CYRARIX
         private const int SIZE = 64 * 1024;
 
         private MemoryMappedFile _file;
-        private String _error;
         private volatile bool _closed;
 
         public void Create(String name, Action<int, String> back)
@@ -25,21 +24,19 @@ namespace CYRARIX
             }
             catch (Exception e)
             {
-                _error = "share mem " + name + " error: " + e.Message;
-                back?.Invoke(-1, _error);
+                back?.Invoke(-1, "share mem " + name + " error: " + e.Message);
             }
         }
 
-        // hands on each new text found; where no block could be made, its error, once
+        // hands on each new text found, until the timeout or Close
         public void ReadText(long timeoutMs, bool isOnce, Action<String> back, int intervalMs)
         {
+            if (_file == null)
+            {
+                return;
+            }
             var thread = new Thread(() =>
             {
-                if (_file == null)
-                {
-                    back?.Invoke(_error);
-                    return;
-                }
                 String last = "";
                 long end = FNPCUtil.GetMilliseconds() + timeoutMs;
                 while (!_closed && FNPCUtil.GetMilliseconds() < end)
