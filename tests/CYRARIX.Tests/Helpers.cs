@@ -32,12 +32,13 @@ namespace CYRARIX.Tests
     {
         public static string DataDir;
 
-        public static void Reset()
+        // dataDir: the persistent data path to keep, as across a restart of the game
+        public static void Reset(string dataDir = null)
         {
             Field(typeof(CYRARIXClientPCImpl), "_adapters").GetType().GetMethod("Clear").Invoke(Field(typeof(CYRARIXClientPCImpl), "_adapters"), null);
             ((ConcurrentDictionary<string, string>)Field(typeof(FNGlobalData), "_data")).Clear();
             typeof(FNPCNetWrapper).GetField("net", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new FNSampleNet());
-            DataDir = Path.Combine(Path.GetTempPath(), "cyrarix-test-" + Guid.NewGuid().ToString("N"));
+            DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "cyrarix-test-" + Guid.NewGuid().ToString("N"));
             UnityEngine.Application.SetPersistentDataPath(DataDir);
         }
 
@@ -46,9 +47,9 @@ namespace CYRARIX.Tests
             return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
-        public static Answer Init(FNParam param)
+        public static Answer Init(FNParam param, string dataDir = null)
         {
-            Reset();
+            Reset(dataDir);
             var done = new TaskCompletionSource<Answer>();
             FNSDKPC.init(param, (code, msg, data) => done.TrySetResult(new Answer { code = code, msg = msg, data = data }));
             Assert.True(done.Task.Wait(10000), "init answered");

@@ -30,12 +30,12 @@ namespace CYRARIX.Tests
         // the file FNPCArgParser.Init_url reads, beside the game
         private static string LauncherFile => Environment.CurrentDirectory + FNPCDD.DD("aLhibujQUL9hYn");
 
-        public static Answer InitWithUser(FNParam param, string uid = "u1", string userName = "Nick")
+        public static Answer InitWithUser(FNParam param, string uid = "u1", string userName = "Nick", string dataDir = null)
         {
             File.WriteAllText(LauncherFile, "http://launcher/?" + FNPCDD.DD("qthK") + "=" + uid + "&" + FNPCDD.DD("qaPhbVHQUt5") + "=" + userName);
             try
             {
-                return Sdk.Init(param);
+                return Sdk.Init(param, dataDir);
             }
             finally
             {
