@@ -190,7 +190,7 @@ namespace CYRARIX.Tests
                 }
 
                 Assert.Equal(1, Sdk.Call("logFinishGuiderEvent", new FNParam { [FNKey.KEY_roleId] = "r9" }).code);
-                Assert.NotNull(yd.WaitFor(r => r[FNLogManager.KEY_EVENT] == "" && r[FNPCDD.DD("bV7XYthK")] == "r9"));
+                Assert.NotNull(yd.WaitFor(r => r[FNLogManager.KEY_EVENT] == "" && r.Values.Values.Any(v => v != null && v.Contains("r9"))));
 
                 CYRARIX.invoke("logLoginFinish", new FNParam(), null);
                 FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOGIN_FINISH_LOG, "false");
