@@ -112,10 +112,7 @@ namespace CYRARIX
             bgpParam.url = url;
             bgpParam.method = method;
             bgpParam.SetParamObj(FNPCDD.DD("SnBqawrE"), param);
-            if (retryDelayMs != null)
-            {
-                bgpParam.SetParamObj(FNPCDD.DD("wa8vZ1ZPNaB2"), retryDelayMs);
-            }
+            bgpParam.SetParamObj(FNPCDD.DD("wa8vZ1ZPNaB2"), retryDelayMs);
             BGP.BgpClient.Request(bgpParam, (code, msg, response) =>
             {
                 back?.Invoke(code, msg, response == null ? null : response.data);
