@@ -102,6 +102,7 @@ namespace CYRARIX.Tests
                 FNParam init = Sdk.PlatformParam("hwMktsUrl", mkts.Url, FNInnerKey.KEY_ydUrl, yd.Url,
                     FNPCCommon.KEY_hwLevelLogList, "[\"10\",\"20\"]");
                 Sdk.Init(init);
+                FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, "true");
                 var server = new FNParam();
                 server[FNKey.KEY_serverId] = "s1";
 
@@ -111,6 +112,7 @@ namespace CYRARIX.Tests
                 Assert.Equal(1, Count(mkts, ""));
 
                 Sdk.Init(init, Sdk.DataDir);
+                FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, "true");
                 Sdk.Call("logSelectServer", server);
                 Assert.Equal(1, Count(mkts, ""));
 
@@ -133,6 +135,7 @@ namespace CYRARIX.Tests
                 exclude.from(init);
                 exclude[FNPCCommon.KEY_hwExcludeInnerEventLog] = "[\"" + CreateRole + "\"]";
                 Sdk.Init(exclude);
+                FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, "true");
                 CYRARIX.invoke("logCreateRole", new FNParam(), null);
                 Assert.Equal(1, Sdk.Call("logRoleLevel", new FNParam { [FNKey.KEY_roleLevel] = "20" }).code);
                 Assert.Equal(1, Count(mkts, CreateRole));
