@@ -65,15 +65,19 @@ namespace CYRARIX
         public static String GetFromParamOrGlobalGuess(FNParam param, String[] keys)
         {
             String value = FNPCUtil.GetParamGuessKV(param, keys);
+            if (!String.IsNullOrEmpty(value))
+            {
+                return value;
+            }
             foreach (String key in keys)
             {
+                value = Get(key);
                 if (!String.IsNullOrEmpty(value))
                 {
-                    break;
+                    return value;
                 }
-                value = Get(key);
             }
-            return value ?? "";
+            return "";
         }
     }
 }

@@ -35,7 +35,7 @@ namespace CYRARIX.Tests
         // dataDir: the persistent data path to keep, as across a restart of the game
         public static void Reset(string dataDir = null)
         {
-            Field(typeof(CYRARIXClientPCImpl), "_adapters").GetType().GetMethod("Clear").Invoke(Field(typeof(CYRARIXClientPCImpl), "_adapters"), null);
+            ((List<FNPCAbsAdapter>)Field(typeof(CYRARIXClientPCImpl), "_adapters")).Clear();
             ((ConcurrentDictionary<string, string>)Field(typeof(FNGlobalData), "_data")).Clear();
             typeof(FNPCNetWrapper).GetField("net", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new FNSampleNet());
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "cyrarix-test-" + Guid.NewGuid().ToString("N"));
