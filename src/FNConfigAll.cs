@@ -10,6 +10,7 @@ namespace CYRARIX
     {
         public void Load(FNParam param, FNBack back, FNBack initCfgBack)
         {
+            FNGlobalData.PutFromParamIfNotEmpty(param, FNInnerKey.KEY_isTestServer);
             FNPCConfigUrl.Init(param);
             if (param != null && param.get<bool>(FNInnerKey.KEY_bgpEnable, false))
             {

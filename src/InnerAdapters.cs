@@ -68,8 +68,8 @@ namespace CYRARIX
     /// </summary>
     public class InnerAdapterYDLog : FNPCAbsAdapter
     {
-        // the open-app log goes out with init; the init call is answered by the platform
-        public void init(FNParam param)
+        // the open-app log goes out once init succeeded, after the platform has loaded the URLs
+        public void afterInitFinish(FNParam param)
         {
             SendLog(null, "open_app", FNInnerKey.KEY_CONFIG_DISABLE_YD_OPEN_APP_LOG);
         }
@@ -103,7 +103,12 @@ namespace CYRARIX
         {
             if (FNGlobalData.Get(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, false) || FNGlobalData.Get(disableKey, false))
             {
-                FNPCLog.Log("yd log disabled: " + name);
+                String msg = "yd log disabled: " + name;
+                FNPCLog.Log(msg);
+                if (param != null)
+                {
+                    DoCallback(param, 1, msg, new FNParam());
+                }
                 return;
             }
             FNLogManager.Instance.SendLog(param ?? new FNParam(), name, (code, msg, dataStr) =>

@@ -70,6 +70,15 @@ namespace CYRARIX.Tests
                 Assert.Contains(lines, l => l.Contains("OpenURL: http://127.0.0.1:9/pay?") && l.Contains("device-7"));
                 Assert.NotNull(ydArgs.WaitFor(r => r[FNLogManager.KEY_EVENT] == "enter_game"));
                 Assert.Empty(ydInit.Requests);
+
+                // with the init param's test flag, the launcher's test URL
+                using (var ydTest = new Listener())
+                {
+                    launcher[FNInnerKey.KEY_ydUrlTest] = ydTest.Url + "/yd";
+                    init[FNInnerKey.KEY_isTestServer] = "true";
+                    RunExample("init " + init.toJson() + "\nlogEnterGame {}\n", null, LauncherArg(launcher));
+                    Assert.NotNull(ydTest.WaitFor(r => r[FNLogManager.KEY_EVENT] == "enter_game"));
+                }
             }
         }
     }

@@ -6,6 +6,15 @@ using Xunit;
 
 namespace CYRARIX.Tests
 {
+    // a game's adapter that turns the open-app log on: its init runs before the platform's
+    public class OpenAppLogOn : FNPCAbsAdapter
+    {
+        public void init(FNParam param)
+        {
+            FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_OPEN_APP_LOG, "false");
+        }
+    }
+
     public class LogTests
     {
         private static readonly string EventKey = FNPCDD.DD("6eqmbLrNytfmUL78awJwYtHC1Vr2YA");
@@ -120,10 +129,12 @@ namespace CYRARIX.Tests
                 Assert.NotNull(mkts.WaitFor(r => r[MktsEvent] == CreateRole));
                 Assert.Equal(1, Sdk.Call("hw_api_eventLog", Event(CreateRole)).code);
 
+                // the disabled YD log answers these calls first: wait for the mkts requests instead
                 var level = new FNParam();
                 level[FNKey.KEY_roleLevel] = "10";
-                Assert.Equal(1, Sdk.Call("logRoleLevel", level).code);
-                int sent = mkts.Requests.Count;
+                int sent = mkts.Requests.Count + 1;
+                CYRARIX.invoke("logRoleLevel", level, null);
+                Assert.NotNull(Sdk.Wait(() => mkts.Requests.Count == sent ? mkts : null));
                 level[FNKey.KEY_roleLevel] = "11";
                 CYRARIX.invoke("logRoleLevel", level, null);
 
@@ -137,7 +148,7 @@ namespace CYRARIX.Tests
                 Sdk.Init(exclude);
                 FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, "true");
                 CYRARIX.invoke("logCreateRole", new FNParam(), null);
-                Assert.Equal(1, Sdk.Call("logRoleLevel", new FNParam { [FNKey.KEY_roleLevel] = "20" }).code);
+                Assert.Equal(1, Sdk.Call("hw_api_eventLogReal", Event("sync")).code);
                 Assert.Equal(1, Count(mkts, CreateRole));
             }
         }
@@ -175,7 +186,10 @@ namespace CYRARIX.Tests
             using (var yd = new Listener())
             using (var mkts = Mkts())
             {
-                Sdk.Init(Sdk.PlatformParam(FNInnerKey.KEY_ydUrl, yd.Url + "/yd", "hwMktsUrl", mkts.Url));
+                FNParam init = Sdk.PlatformParam(FNInnerKey.KEY_ydUrl, yd.Url + "/yd", "hwMktsUrl", mkts.Url);
+                init.putObj(FNPCDD.DD("ytjQbejhbK7M6VJlqed"), new List<FNPCAbsAdapter> { new OpenAppLogOn() });
+                Assert.Equal(1, PlatformTests.InitWithUser(init).code);
+                Assert.NotNull(yd.WaitFor(r => r[FNLogManager.KEY_EVENT] == "open_app"));
                 var names = new Dictionary<string, string>
                 {
                     { "logEnterGame", "enter_game" }, { "logCreateRole", "create_role" }, { "logRoleLevel", "role_level" },
@@ -195,7 +209,7 @@ namespace CYRARIX.Tests
                 Assert.Equal(1, Sdk.Call("logFinishGuiderEvent", new FNParam { [FNKey.KEY_roleId] = "r9" }).code);
                 Assert.NotNull(yd.WaitFor(r => r[FNLogManager.KEY_EVENT] == "" && r.Values.Values.Any(v => v != null && v.Contains("r9"))));
 
-                CYRARIX.invoke("logLoginFinish", new FNParam(), null);
+                Assert.Contains("login_finish", Sdk.Call("logLoginFinish").msg);
                 FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOGIN_FINISH_LOG, "false");
                 Assert.Equal(1, Sdk.Call("logLoginFinish", new FNParam()).code);
                 FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOG, "true");

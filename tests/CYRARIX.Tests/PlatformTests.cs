@@ -78,6 +78,7 @@ namespace CYRARIX.Tests
 
             Answer missing = Sdk.Init(Sdk.PlatformParam("_adapter_", FNPCDD.DD("jKHAAfSXyajVUu02") + "Missing"));
             Assert.Equal(-1, missing.code);
+            Assert.Equal(-1, Sdk.Init(Sdk.PlatformParam("_adapter_", "NoSuchPlatform")).code);
         }
 
         private static BlockingCollection<Answer> LoginState()
