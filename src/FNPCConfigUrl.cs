@@ -89,8 +89,8 @@ namespace CYRARIX
                             string routerUrl = tmp[FNPCDD.DD("bV7fqLJNWL7oqn")];
                             if (!string.IsNullOrEmpty(mainHost) && !string.IsNullOrEmpty(bgpHost) && !string.IsNullOrEmpty(routerUrl) && routerUrl.StartsWith(FNPCDD.DD("6ejCbn")))
                             {
-                                mainHost = mainHost.Replace(FNPCDD.DD("6ejCbn"), "").Replace(FNPCDD.DD("6ejCbed"), "").Replace(FNPCDD.DD("Iz"), "");
-                                bgpHost = bgpHost.Replace(FNPCDD.DD("6ejCbn"), "").Replace(FNPCDD.DD("6ejCbed"), "").Replace(FNPCDD.DD("Iz"), "");
+                                mainHost = mainHost.Replace(FNPCDD.DD("6ejCbed"), "").Replace(FNPCDD.DD("6ejCbn"), "").Replace(FNPCDD.DD("3MTp"), "").Replace(FNPCDD.DD("Iz"), "");
+                                bgpHost = bgpHost.Replace(FNPCDD.DD("6ejCbed"), "").Replace(FNPCDD.DD("6ejCbn"), "").Replace(FNPCDD.DD("3MTp"), "").Replace(FNPCDD.DD("Iz"), "");
                                 BgpClient.SetHostHostInfo(new HostInfo().SetMainHost(mainHost).SetBgpHost(bgpHost).SetRouterUrl(routerUrl));
                             }
                             else

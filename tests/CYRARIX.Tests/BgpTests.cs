@@ -114,10 +114,12 @@ namespace CYRARIX.Tests
             using (var router = new Listener(Router, 80) { Handler = r => (500, "router down") })
             using (var log = new Listener(Log, 80))
             {
-                Sdk.Init(BgpInit("127.0.0.7"));
+                Sdk.Init(BgpInit("https://127.0.0.7"));
                 (int code, string text) = Get("http://127.0.0.7/api/data");
                 Assert.NotEqual(1, code);
                 Assert.NotNull(log.WaitFor(r => r[FNPCDD.DD("yw7KYA")] == BGP.BgpClientProxy.Err_routerList_res.ToString()));
+                // the main host given with its scheme still finds its entry's router, not the global one
+                Assert.All(router.Requests, r => Assert.StartsWith("/router", r.Path));
             }
         }
 
