@@ -29,6 +29,8 @@ namespace CYRARIX
             {
                 param = new FNParam();
             }
+            // a model's (ShareItem, ShareData, ...) property values into the map that the adapters read
+            param.fromJson(param.toJson());
             if (callback != null)
             {
                 String id = "fn_" + Interlocked.Increment(ref lastId);

@@ -41,6 +41,7 @@ namespace CYRARIX
         {
 
             FNGlobalData.PutFromParamIfNotEmpty(param, "hwUploadEmailUrl");
+            FNGlobalData.PutFromParamIfNotEmpty(param, "hwVKShareUrl");
         }
 
         [Preserve]

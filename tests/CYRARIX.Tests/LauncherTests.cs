@@ -50,8 +50,8 @@ namespace CYRARIX.Tests
         [Fact]
         public void CallsThatWaitForTheLauncherFailAndNoticesSucceed()
         {
-            Sdk.Init(Sdk.PlatformParam(FNInnerKey.KEY_ydUrl, "http://127.0.0.1:9/yd"));
-            var share = new FNParam();
+            Sdk.Init(Sdk.PlatformParam(FNInnerKey.KEY_ydUrl, "http://127.0.0.1:9/yd", "hwVKShareUrl", "http://127.0.0.1:9/vk"));
+            ShareItem share = ShareFactory.createLink("t", "d", "http://l", "");
             share[FNPCDD.DD("yajCWSWLqQJN")] = FNPCCommon.KEY_vk_moments;
             var webview = new FNParam();
             webview[FNPCDD.DD("6eqmbLrNytfmqa0X")] = "http://127.0.0.1:9/web";
@@ -67,6 +67,14 @@ namespace CYRARIX.Tests
                 Assert.False(string.IsNullOrEmpty(answer.msg), api);
             }
             Assert.Equal(-1, Sdk.Call("hw_api_socialShare", new FNParam()).code);
+
+            // the share URL handed to the launcher: the VK share setting with the model's fields
+            string shared = Sdk.Call("hw_api_socialShare", share).msg;
+            string url = ((FNParam)shared.Substring(shared.IndexOf('{')))[FNPCDD.DD("qehCy2nJ")];
+            Assert.StartsWith("http://127.0.0.1:9/vk?", url);
+            var query = HttpUtility.ParseQueryString(new Uri(url).Query);
+            Assert.Equal("t", query["title"]);
+            Assert.Equal("http://l", query["link"]);
 
             Assert.Equal(1, Sdk.Call("notifyRestartGame", new FNParam()).code);
             var language = new FNParam();
