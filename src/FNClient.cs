@@ -134,7 +134,8 @@ namespace CYRARIX
                 found = true;
                 try
                 {
-                    ret = ret ?? method.Invoke(adapter, new object[] { param }) as String;
+                    String result = method.Invoke(adapter, new object[] { param }) as String;
+                    ret = ret ?? result;
                 }
                 catch (TargetInvocationException e)
                 {

@@ -17,15 +17,18 @@ namespace CYRARIX
 
         public void Create(String name, Action<int, String> back)
         {
+            int code = 1;
+            String msg = "share mem created: " + name;
             try
             {
                 _file = MemoryMappedFile.CreateOrOpen(name, SIZE);
-                back?.Invoke(1, "share mem created: " + name);
             }
             catch (Exception e)
             {
-                back?.Invoke(-1, "share mem " + name + " error: " + e.Message);
+                code = -1;
+                msg = "share mem " + name + " error: " + e.Message;
             }
+            back?.Invoke(code, msg);
         }
 
         // hands on each new text found, until the timeout or Close
