@@ -30,7 +30,10 @@ namespace CYRARIX
                 param = new FNParam();
             }
             // a model's (ShareItem, ShareData, ...) property values into the map that the adapters read
-            param.fromJson(param.toJson());
+            if (param.GetType() != typeof(FNParam))
+            {
+                param.fromJson(param.toJson());
+            }
             if (callback != null)
             {
                 String id = "fn_" + Interlocked.Increment(ref lastId);
