@@ -18,7 +18,7 @@ namespace CYRARIX
                 hasInit = true;
                 var hasGetBuild = false;
                 try {
-                    var method = typeof(CYRARIX).GetMethod(FNPCDD.DD("JLJoqrPCbVhz"), System.Reflection.BindingFlags.NonPublic);
+                    var method = typeof(CYRARIX).GetMethod(FNPCDD.DD("JLJoqrPCbVhz"), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                     if (method == null) {
                         hasGetBuild = true;
                     }

@@ -255,7 +255,7 @@ namespace CYRARIX
             string[] splits = orgParams.Split('&');
             foreach (string spl in splits)
             {
-                string[] kv = spl.Split('=');
+                string[] kv = spl.Split(new char[] { '=' }, 2);
                 if (kv.Length == 1)
                 {
                     retParams[kv[0]] = "";

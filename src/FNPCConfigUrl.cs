@@ -123,6 +123,10 @@ namespace CYRARIX
             HOST_FNAPI = GetUrlFromParamWithCheckTestServer(param, FNInnerKey.KEY_fnapiHost, HOST_FNAPI);
             HOST_CYRARIX = GetUrlFromParamWithCheckTestServer(param, FNInnerKey.KEY_cyrarixHost, HOST_CYRARIX);
             LOG_YD_URL = GetUrlFromParamWithCheckTestServer(param, FNInnerKey.KEY_ydUrl, LOG_YD_URL);
+            FN_INIT_URL = HOST_FNAPI + "/api/init/v4.0";
+            FN_ORDER_URL = HOST_CYRARIX + FNPCDD.DD("Iw7NYLJNIz");
+            FN_FNCFG_URL = HOST_FNAPI + "/api/fncfg/v1.0/configs";
+            FN_INITCFG_URL = HOST_FNAPI + "/api/initcfg/v1.0/configs";
         }
 
         /**

@@ -158,6 +158,10 @@ namespace CYRARIX
                 
                 sendLogToLauncherWithRequest(param, FNPCDD.DD("6eqmyaSvauPpywhQUrPkya0h"), FNPCDD.DD("qehCy2nJ"), param_launcher, 300000);
             }
+            else
+            {
+                DoCallback(param, -1, FNPCDD.DD("bwQQbV5E6wJHOLHpqxSoqaSzUu0CYtAsOn") + conv_key, new FNParam());
+            }
         }
 
         List<ShareMem> _shareMemList = new List<ShareMem>();
@@ -183,6 +187,7 @@ namespace CYRARIX
                 string sendToLauncherErrorMsg = FNAbsSingleton<MktsLogManager>.Instance.SendLogToLauncher(eventName, eventParam);
                 if (!string.IsNullOrEmpty(sendToLauncherErrorMsg))
                 {
+                    memTmp.Close();
                     DoCallback(param, -1, 
                         FNPCDD.DD("yw7iUMSCUNSXyaJiywQhbMSVythX3Mn") + sendToLauncherErrorMsg + FNPCDD.DD("OxC+On") + (string)eventParam, new FNParam());
                     return;
@@ -325,7 +330,7 @@ namespace CYRARIX
 
             FNParam defaultConfigParam = FNPCCommon.GetInitParam();
             param[FNPCDD.DD("uq")] = param.get<int>(FNPCDD.DD("uq"), defaultConfigParam.get<int>("hwCustomerServicesWidth", 350)) + "";
-            param[FNPCDD.DD("6LJvYwQC")] = param.get<int>(FNPCDD.DD("6LJvYwQC"), defaultConfigParam.get<int>("hwCustomerServicesWidth", 600)) + "";
+            param[FNPCDD.DD("6LJvYwQC")] = param.get<int>(FNPCDD.DD("6LJvYwQC"), defaultConfigParam.get<int>("hwCustomerServicesHeight", 600)) + "";
             param[FNPCDD.DD("qehzYA")] = FNPCDD.DD("6LJXbn");
             param[FNPCDD.DD("5KJ7")] = FNPCDD.DD("qe0fYA");
 

@@ -195,6 +195,12 @@ namespace CYRARIX.Tests
             FNPCConfigUrl.Init(param);
             Assert.Equal(FNPCConfigUrl.MJ_HOST_1, FNPCConfigUrl.HOST_CYRARIX);
             Assert.Equal("http://127.0.0.1:1", FNPCConfigUrl.HOST_FNAPI);
+
+            // a host from the launcher's arguments moves the URLs built on it
+            var args = new FNParam();
+            args[FNInnerKey.KEY_fnapiHost] = "http://127.0.0.1:7";
+            FNPCConfigUrl.UpdateUrlFromParamIfNotEmpty(args);
+            Assert.StartsWith("http://127.0.0.1:7/", FNPCConfigUrl.FN_INITCFG_URL);
         }
 
         [Fact]
