@@ -36,12 +36,12 @@ namespace CYRARIX
             FNPCLog.Log("FNPCGlobalBehaviour init: " + name);
         }
 
-        public void RunDelay(long seconds, Action action)
+        public void RunDelay(float seconds, Action action)
         {
             StartCoroutine(CoRunDelay(seconds, action));
         }
 
-        private IEnumerator CoRunDelay(long seconds, Action action)
+        private IEnumerator CoRunDelay(float seconds, Action action)
         {
             yield return new WaitForSeconds(seconds);
             action?.Invoke();

@@ -16,6 +16,7 @@ namespace CYRARIX
         public const String KEY_RESPONSE_DATA = "_fn_response_data";
 
         public int[] retryDelay = new int[0];
+        public Dictionary<String, String> headers;
 
         public void Get(MonoBehaviour behaviour, String url, FNParam param, FNPCNetBackRaw back)
         {
@@ -35,6 +36,10 @@ namespace CYRARIX
                 UnityWebRequest request = isPost
                     ? UnityWebRequest.Post(url, param == null ? null : new Dictionary<String, String>(param.getDictionary()))
                     : UnityWebRequest.Get(ToUrl(url, param));
+                foreach (var item in headers ?? new Dictionary<String, String>())
+                {
+                    request.SetRequestHeader(item.Key, item.Value);
+                }
                 yield return request.SendWebRequest();
                 var data = new FNParam();
                 data.putObj(KEY_RESPONSE, request);

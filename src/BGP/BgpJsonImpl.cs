@@ -45,7 +45,7 @@ namespace CYRARIX.BGP
 
         public long GetLong(string key)
         {
-            return _fnParams.get(key, -1);
+            return _fnParams.get(key, -1L);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace CYRARIX.BGP
 
         public void ExecDelay(Action<object> doAction, long delayMs)
         {
-            FNPCGlobalBehaviour.Instance.RunDelay(delayMs / 1000L, () => 
+            FNPCGlobalBehaviour.Instance.RunDelay(delayMs / 1000f, () => 
             {
                 doAction(null);
             });

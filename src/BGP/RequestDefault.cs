@@ -12,6 +12,7 @@ namespace CYRARIX.BGP
         {
             FNPCNet net = new FNPCNet();
             net.retryDelay = new int[1];//多重试一次
+            net.headers = param.GetHeaders();
             Dictionary<string, string> headers = param.GetExtParams();
 			FNParam _headers = new FNParam ();
 			if (headers != null && headers.Count > 0) {

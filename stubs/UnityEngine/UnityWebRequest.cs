@@ -20,6 +20,7 @@ namespace UnityEngine.Networking
         private static readonly HttpClient _client = new HttpClient();
         private readonly HttpMethod _method;
         private readonly Dictionary<string, string> _form;
+        private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
 
         public string url { get; }
         public long responseCode { get; private set; }
@@ -43,6 +44,11 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, HttpMethod.Post, formFields ?? new Dictionary<string, string>());
         }
 
+        public void SetRequestHeader(string name, string value)
+        {
+            _headers[name] = value;
+        }
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation();
@@ -51,6 +57,10 @@ namespace UnityEngine.Networking
                 try
                 {
                     var message = new HttpRequestMessage(_method, url);
+                    foreach (var header in _headers)
+                    {
+                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
                     if (_form != null)
                     {
                         message.Content = new FormUrlEncodedContent(_form);

@@ -124,6 +124,23 @@ namespace CYRARIX.Tests
         }
 
         [Fact]
+        public void DefaultRequestsSendHeadersAndParamsAndReadLongValues()
+        {
+            using (var server = new Listener { Handler = r => (200, "{\"invalidTime\":5000000000}") })
+            {
+                var param = new BGP.BgpParam().SetUrl(server.Url + "/check").SetHeader("X-Trace", "t1").SetExtParam("uid", "u1");
+                var done = new TaskCompletionSource<BGP.BgpResponse>();
+                new BGP.RequestDefault().DoRequest(param.GetUrl(), BGP.BgpCode.TYPE_RESERVE_SPEED, param, (code, msg, response) => done.TrySetResult(response));
+                Assert.True(done.Task.Wait(10000), "request answered");
+                Request request = Assert.Single(server.Requests);
+                Assert.Equal("t1", request.Headers["x-trace"]);
+                Assert.Equal("u1", request["uid"]);
+                Assert.Null(request["X-Trace"]);
+                Assert.Equal(5000000000L, new BGP.BgpJsonImpl<string>(done.Task.Result.data).GetLong("invalidTime"));
+            }
+        }
+
+        [Fact]
         public void NotFoundOnTheMainHostCancelsWithoutFailover()
         {
             using (var main = new Listener("127.0.0.8", 80) { Handler = r => (404, "no such page") })

@@ -111,6 +111,7 @@ namespace CYRARIX.Tests
         public string Path;
         public string Host;
         public Dictionary<string, string> Values = new Dictionary<string, string>();
+        public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
         public string this[string key] => Values.TryGetValue(key, out string v) ? v : null;
     }
@@ -182,6 +183,7 @@ namespace CYRARIX.Tests
                         string value = line.Substring(colon + 1).Trim();
                         if (name == "content-length") length = int.Parse(value);
                         if (name == "host") request.Host = value;
+                        request.Headers[name] = value;
                     }
                     var body = new byte[length];
                     for (int read = 0; read < length;)
