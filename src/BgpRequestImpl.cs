@@ -57,7 +57,7 @@ namespace CYRARIX
                     BGP.BgpResponse resp = new BGP.BgpResponse();
                     if (data != null)
                     {
-                        object respObj = ((FNEntity)data).getObj("_fn_response");
+                        object respObj = data.getObj("_fn_response");
                         if (respObj != null)
                         {
                             UnityWebRequest unityWebRequest = respObj as UnityWebRequest;
@@ -69,8 +69,8 @@ namespace CYRARIX
                     resp.msg = string.IsNullOrEmpty(resp.msg) ? msg : resp.msg;
                     if (code == 1)
                     {
-                        resp.data = ((FNEntity)data)["_fn_response_data"];
-                        if (IsFailedResponse((string)data))
+                        resp.data = data["_fn_response_data"];
+                        if (IsFailedResponse(data))
                         {
                             resp.state = BGP.BgpCode.FAIL;
                             resp.msg = FNPCDD.DD("bVJoqt9COLhoOLQCUtz");

@@ -22,7 +22,7 @@ namespace CYRARIX
         {
             LogBridge.InitLogToUE();
             FNPCLog.LogAlways("CLR Version: " + Environment.Version + ", Cur Dir: " + Environment.CurrentDirectory);
-            FNSDKPC.init((FNParam)FixCppToCSharpStringEncode(param), new FNBack((code, msg, dataStr) => {
+            FNSDKPC.init(FixCppToCSharpStringEncode(param), new FNBack((code, msg, dataStr) => {
                 if (back != null) {
                     String msg2 = FixCSharpToCppStringEncode(msg);
                     String dataStr2 = FixCSharpToCppStringEncode(dataStr);
@@ -34,7 +34,7 @@ namespace CYRARIX
         public static String invokeCSharp(String apiName, String jsonStr)
         {
             String apiName1 = FixCppToCSharpStringEncode(apiName);
-            FNParam param = (FNParam)FixCppToCSharpStringEncode(jsonStr);
+            FNParam param = FixCppToCSharpStringEncode(jsonStr);
             String _id_ = param["_id_"];
             String keep = param["_keep_"];
 

@@ -72,8 +72,8 @@ namespace CYRARIX
 
         public void release(FNParam param)
         {
-            int code = ((FNEntity)param).get<int>(FNPCDD.DD("yw7KYA"), 1);
-            string mes = ((FNEntity)param).get<string>(FNPCDD.DD("UaP8"), "");
+            int code = param.get<int>(FNPCDD.DD("yw7KYA"), 1);
+            string mes = param.get<string>(FNPCDD.DD("UaP8"), "");
             DoCallback(param, code, mes, null);
         }
 
@@ -102,7 +102,7 @@ namespace CYRARIX
         {
             string uid = FNGlobalData.Get(FNKey.KEY_uid);
             string userName = FNGlobalData.Get(FNKey.KEY_userName);
-            FNParam loginParms = (FNParam)FNGlobalData.Get(FNKey.KEY_ext);
+            FNParam loginParms = FNGlobalData.Get(FNKey.KEY_ext);
             int code = 1;
             string msg = FNPCDD.DD("buJlyz");
             if (IsEmpty(uid))
@@ -182,7 +182,7 @@ namespace CYRARIX
             purchParms[FNPCDD.DD("bVhK")] = FNGlobalData.Get(FNKey.KEY_rid);
             string urlStr = FNPCNet.ToUrl(url, purchParms);
             FNPCLog.Log(FNPCDD.DD("bLrHOeJNUckE") + urlStr);
-            ((FNEntity)param)[FNPCDD.DD("qehzYA")] = FNPCDD.DD("bLrH");
+            param[FNPCDD.DD("qehzYA")] = FNPCDD.DD("bLrH");
             LauncheImpl.OpenBrowserReal(this, param, urlStr);
         }
 

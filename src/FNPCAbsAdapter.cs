@@ -26,7 +26,7 @@ namespace CYRARIX
         public void DoCallback(FNParam param, int code, String msg, FNParam data)
         {
             if (FNPCLog.IsWriteLog && !FNPCLog.IsDemoApp) {
-                FNPCLog.Log(FNPCDD.DD("Ow0QywXEI1gEyw7KY1kE") + code + FNPCDD.DD("IxS2bwbsOn") + msg + FNPCDD.DD("IxSKyajQ3Mn") + (String)( data));
+                FNPCLog.Log(FNPCDD.DD("Ow0QywXEI1gEyw7KY1kE") + code + FNPCDD.DD("IxS2bwbsOn") + msg + FNPCDD.DD("IxSKyajQ3Mn") + (String)data);
             }
             var jsonStr = CYRARIXClientPCImpl.ResultToJsonStr(param, code, msg, data);
             InvokeCallback(jsonStr);

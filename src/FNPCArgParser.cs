@@ -99,7 +99,7 @@ namespace CYRARIX
                     cmdArgsParamExt = cmdArgsParam[FNPCDD.DD("YaQC")];
                     if (!string.IsNullOrEmpty(cmdArgsParamExt[FNKey.KEY_fngid]))
                     {
-                        cmdArgsParamExt[FNKey.KEY_fngid] = (ConvertFnpidWithGuessBase(cmdArgsParamExt[FNKey.KEY_fngid]));
+                        cmdArgsParamExt[FNKey.KEY_fngid] = ConvertFnpidWithGuessBase(cmdArgsParamExt[FNKey.KEY_fngid]);
                     }
                 }
             }
@@ -230,7 +230,7 @@ namespace CYRARIX
             FNGlobalData.PutFromParamIfNotEmpty2(configParam, FNPCCommon.KEY_windowName, FNPCDD.DD("qwhiYL7uUVr2YA"), null);
             FNGlobalData.PutFromParamIfNotEmpty2(configParam, FNPCCommon.KEY_gameFlag, FNPCDD.DD("Ywr2YtYXytb"), null);
 
-            FNGlobalData.Put(FNPCDD.DD(""), (string)configParam);
+            FNGlobalData.Put(FNPCDD.DD(""), configParam);
         }
 
         private FNParam Init_paramsFromUrl(string url)

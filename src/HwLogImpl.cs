@@ -203,7 +203,7 @@ namespace CYRARIX
                 eventParamFNParam,
                 (int code, string msg, string dataStr) =>
                 {
-                    DoCallback(param, code, msg, (FNParam)dataStr);
+                    DoCallback(param, code, msg, dataStr);
                 },
                 _event_name
                 );
@@ -333,7 +333,7 @@ namespace CYRARIX
                     eventFNParam[FNPCDD.DD("yuJNbVJiyuK")] = param[FNPCDD.DD("bLrNytfmbLrHawPfb80hUVPHyw7KYA")];
                     CYRARIXWrapper.invoke(FNPCDD.DD("6eqmyaSvawJwYtHC1L785VJQUn"), eventFNParam, (int code, string msg, string dataStr) =>
                     {
-                        DoCallback(param, code, msg, (FNParam)dataStr);
+                        DoCallback(param, code, msg, dataStr);
                     });
                 }
                 else
@@ -365,7 +365,7 @@ namespace CYRARIX
                 fb_eventName,
                 (int code, string msg, string dataStr) =>
                 {
-                    DoCallback(param, code, msg, (FNParam)dataStr);
+                    DoCallback(param, code, msg, dataStr);
                 }
 
                 );
@@ -474,7 +474,7 @@ namespace CYRARIX
                 FNPCLog.Log(FNPCDD.DD("bujQb8AEbwJiYxn") + pp[FNPCDD.DD("6eqmbLrNytfmUL78awJwYtHC1Vr2YA")]);
                 CYRARIXWrapper.invoke(FNPCDD.DD("6eqmyaSvawJwYtHC1L785VJQUn"), pp, (int code, string msg, string dataStr) =>
                 {
-                    DoCallback(param, code, msg, (FNParam)dataStr);
+                    DoCallback(param, code, msg, dataStr);
                 });
             }
             else
@@ -515,7 +515,7 @@ namespace CYRARIX
                 FNPCLog.Log(FNPCDD.DD("bujQb8AEbwJiYxn") + pp[FNPCDD.DD("6eqmbLrNytfmUL78awJwYtHC1Vr2YA")]);
                 CYRARIXWrapper.invoke(FNPCDD.DD("6eqmyaSvawJwYtHC1L785VJQUn"), pp, (int code, string msg, string dataStr) =>
                 {
-                    DoCallback(param, code, msg, (FNParam)dataStr);
+                    DoCallback(param, code, msg, dataStr);
                 });
             }
             else
@@ -548,7 +548,7 @@ namespace CYRARIX
                 FNPCLog.Log(FNPCDD.DD("bujQb8AEbwJiYxn") + pp[FNPCDD.DD("6eqmbLrNytfmUL78awJwYtHC1Vr2YA")]);
                 CYRARIXWrapper.invoke(FNPCDD.DD("6eqmyaSvawJwYtHC1L785VJQUn"), pp, (int code, string msg, string dataStr) =>
                 {
-                    DoCallback(param, code, msg, (FNParam)dataStr);
+                    DoCallback(param, code, msg, dataStr);
                 });
             }
             else

@@ -273,7 +273,7 @@ namespace CYRARIX
                     int len = Encoding.UTF8.GetBytes(text).Length;
                     
                     COPYDATASTRUCT myCDS;
-                    myCDS.dwData = (IntPtr)0;
+                    myCDS.dwData = IntPtr.Zero;
                     myCDS.cbData = len + 1;
                     myCDS.lpData = text;
                     int result = 0;       // 返回消息处理结果  

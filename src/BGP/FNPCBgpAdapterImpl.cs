@@ -90,7 +90,7 @@ namespace CYRARIX.BGP
             System.Threading.Tasks.TaskCompletionSource<string> tcs = new System.Threading.Tasks.TaskCompletionSource<string>();
             CYRARIXWrapper.invoke(FNPCDD.DD("YwJC1L7lyt9RyajQ"), paramKeys, delegate(int code, string msg, string data)
             {
-                FNParam ref_data = (FNParam)data;
+                FNParam ref_data = data;
                 ret = ref_data[key];
                 tcs.SetResult(ret);
             });

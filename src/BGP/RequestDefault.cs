@@ -57,7 +57,7 @@ namespace CYRARIX.BGP
                 string msg = e.GetType()?.ToString() + FNPCDD.DD("Ixn") + e.Message;
                 FNPCLog.LogAlways(FNPCDD.DD("") + msg);
                 if(netback != null){
-                    netback(-1, msg, (FNParam)"");
+                    netback(-1, msg, "");
                 }
             }
         }
