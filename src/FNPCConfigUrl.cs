@@ -83,10 +83,9 @@ namespace CYRARIX
                     {
                         foreach (var hostInfo in infoList)
                         {
-                            FNEntity tmp = hostInfo as FNEntity;
-                            string mainHost = tmp[FNPCDD.DD("UtrvUKQpbuA")];
-                            string bgpHost = tmp[FNPCDD.DD("yVqzWL7oqn")];
-                            string routerUrl = tmp[FNPCDD.DD("bV7fqLJNWL7oqn")];
+                            string mainHost = hostInfo[FNPCDD.DD("UtrvUKQpbuA")];
+                            string bgpHost = hostInfo[FNPCDD.DD("yVqzWL7oqn")];
+                            string routerUrl = hostInfo[FNPCDD.DD("bV7fqLJNWL7oqn")];
                             if (!string.IsNullOrEmpty(mainHost) && !string.IsNullOrEmpty(bgpHost) && !string.IsNullOrEmpty(routerUrl) && routerUrl.StartsWith(FNPCDD.DD("6ejCbn")))
                             {
                                 mainHost = mainHost.Replace(FNPCDD.DD("6ejCbed"), "").Replace(FNPCDD.DD("6ejCbn"), "").Replace(FNPCDD.DD("3MTp"), "").Replace(FNPCDD.DD("Iz"), "");

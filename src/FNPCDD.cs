@@ -210,8 +210,7 @@ namespace CYRARIX
             // 二进制字符串转字节
             private byte Reverse(string x)
             {
-                var str = Convert.ToByte(x, 2);
-                return str;
+                return Convert.ToByte(x, 2);
             }
         }
     }

@@ -68,10 +68,7 @@ namespace CYRARIX
             }
             try {
                 ConstructorInfo constructor = clazz.GetConstructor(new System.Type[]{});
-                object instance;
-                System.Type[] types;
-                types = new System.Type[]{};
-                instance = constructor.Invoke(types);
+                object instance = constructor.Invoke(new object[]{});
                 if (instance != null) {
                     if (typeof(FNPCAbsAdapter).IsAssignableFrom(instance.GetType())) {
                         errMsg = "";

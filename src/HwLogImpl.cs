@@ -664,9 +664,7 @@ namespace CYRARIX
             }
             else
             {
-                DateTime firstStartTimeDate, currentDate;
-                firstStartTimeDate = default(DateTime);
-                currentDate = firstStartTimeDate;
+                DateTime firstStartTimeDate = default(DateTime), currentDate = default(DateTime);
                 try
                 {
                     firstStartTimeDate = DateTime.ParseExact(firstStartTimeDataK, FNPCDD.DD("FahHF5fPYLA"), System.Globalization.CultureInfo.InvariantCulture);

@@ -340,8 +340,7 @@ namespace CYRARIX
                 url = defaultConfigParam.get("hwCustomerServicesUrl", FNPCCommon.DEFAULT_CUSTOMER_SERVICES_URL);
             }
 
-            FNParam paramEx = new FNParam();
-            paramEx = FNPCCommon.FillCommonParam(paramEx);
+            FNParam paramEx = FNPCCommon.FillCommonParam(new FNParam());
             paramEx[FNPCDD.DD("bV7XY5hK")] = param.get(FNPCDD.DD("6eqmbLrNytfmbV7XY5hK"), FNGlobalData.Get(FNKey.KEY_roleId));
             paramEx[FNPCDD.DD("bV0AZdtfYbTvUA")] = param.get(FNPCDD.DD("buOCQrlzOLJ3KrunRchn"), FNGlobalData.Get(FNKey.KEY_serverId));
             paramEx[FNPCDD.DD("bujpb8h3Uwjh")] = param.get(FNPCDD.DD("6eqmbLrNytfmbujpb8h3Uwjh"));

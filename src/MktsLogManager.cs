@@ -276,8 +276,7 @@ namespace CYRARIX
                     myCDS.dwData = IntPtr.Zero;
                     myCDS.cbData = len + 1;
                     myCDS.lpData = text;
-                    int result = 0;       // 返回消息处理结果  
-                    result = SendMessage(hWnd, WM_COPYDATA, 0, ref myCDS);  // 调用发送  windows消息函数  
+                    int result = SendMessage(hWnd, WM_COPYDATA, 0, ref myCDS);  // 调用发送  windows消息函数  
                     
                     FNPCLog.Log(FNPCDD.DD("bwJiYxSCUNSXyaJiywQhbMSKUwHhOxC+On") + result + FNPCDD.DD("Ixn") + text);
                     return null;

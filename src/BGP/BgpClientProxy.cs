@@ -120,12 +120,8 @@ namespace CYRARIX.BGP
                     _cacheValidHost.Add(host, entry);
                 }
             }
-            CacheHostEntry entryA = null;
             if (_cacheValidHost.ContainsKey(host)) {
-                entryA = _cacheValidHost[host];
-            }
-            if (entryA != null) {
-                return entryA;
+                return _cacheValidHost[host];
             }
             return null;
         }
@@ -481,8 +477,7 @@ namespace CYRARIX.BGP
             RequestParamsAppendGlobalInfo(requestParam);
 
             param.extParams = requestParam;
-            string requestUrl = routerUrl;
-            DoRequest(requestUrl, BgpCode.TYPE_ROUTER_L2, param, (int code, string msg, BgpResponse response) =>
+            DoRequest(routerUrl, BgpCode.TYPE_ROUTER_L2, param, (int code, string msg, BgpResponse response) =>
             {
                 //成功
                 if (code == BgpCode.SUCC) {

@@ -9,11 +9,9 @@ namespace CYRARIX.BGP
     {
         public string GetHost(string url)
         {
-            Uri curUri = null;
             try
             {
-                curUri = new Uri(url);
-                return curUri.Host;
+                return new Uri(url).Host;
             }
             catch(Exception e)
             {
@@ -87,12 +85,9 @@ namespace CYRARIX.BGP
             FNParam paramKeys = new FNParam();
             paramKeys[key] = "";
             string ret = "";
-            System.Threading.Tasks.TaskCompletionSource<string> tcs = new System.Threading.Tasks.TaskCompletionSource<string>();
             CYRARIXWrapper.invoke(FNPCDD.DD("YwJC1L7lyt9RyajQ"), paramKeys, delegate(int code, string msg, string data)
             {
-                FNParam ref_data = data;
-                ret = ref_data[key];
-                tcs.SetResult(ret);
+                ret = ((FNParam)data)[key];
             });
             return ret;
         }

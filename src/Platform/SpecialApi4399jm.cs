@@ -283,7 +283,6 @@ namespace CYRARIX.Platform
 
         public static void ShowAccountSetting(FNBack callback)
         {
-            FNParam param = new FNParam();
             CYRARIXClient.invoke(API_4399SenselessAccountSetFunc, new FNBack((code, msg, dataStr) =>
             {
                 code = SpecialApiUtil.GetRawSpecialCode(code);
@@ -298,7 +297,6 @@ namespace CYRARIX.Platform
 
         public static void GetBindInfo(FNBack callback)
         {
-            FNParam param = new FNParam();
             CYRARIXClient.invoke(API_4399SenselessGetBindInfo, new FNBack((code, msg, dataStr) =>
             {
                 code = SpecialApiUtil.GetRawSpecialCode(code);
@@ -311,7 +309,6 @@ namespace CYRARIX.Platform
 
         public static void IsSupportPay(FNBack callback)
         {
-            FNParam param = new FNParam();
             CYRARIXClient.invoke(API_4399SenselessIsSupportPay, new FNBack((code, msg, dataStr) =>
             {
                 code = SpecialApiUtil.GetRawSpecialCode(code);
