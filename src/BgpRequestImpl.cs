@@ -31,7 +31,7 @@ namespace CYRARIX
 
         public void DoRequest(string curUrl, string type, BGP.BgpParam bgpParam, Action<int, string, BGP.BgpResponse> bgpBack)
         {
-            FNParam fNEntity = bgpParam.GetParamObj(FNPCDD.DD("SnBqawrE")) as FNParam;
+            FNParam requestParam = bgpParam.GetParamObj(FNPCDD.DD("SnBqawrE")) as FNParam;
 
             int[] retryDelay;
             if (type.Equals(BGP.BgpCode.TYPE_MAIN_L0))
@@ -103,11 +103,11 @@ namespace CYRARIX
             {
                 if (bgpParam.method.Equals(BGP.BgpParam.POST))
                 {
-                    fnNet.Post(FNPCGlobalBehaviour.Instance, curUrl, fNEntity, fnBack);
+                    fnNet.Post(FNPCGlobalBehaviour.Instance, curUrl, requestParam, fnBack);
                 }
                 else
                 {
-                    fnNet.Get(FNPCGlobalBehaviour.Instance, curUrl, fNEntity, fnBack);
+                    fnNet.Get(FNPCGlobalBehaviour.Instance, curUrl, requestParam, fnBack);
                 }
             }
             catch (System.Exception exception)

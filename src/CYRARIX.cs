@@ -16,17 +16,17 @@ namespace CYRARIX
             if (!hasInit) {
                 FNCallbackHolder.Init<CYRARIXClient>();
                 hasInit = true;
-                var hasGetBuild = false;
+                var isStripped = false;
                 try {
                     var method = typeof(CYRARIX).GetMethod(FNPCDD.DD("JLJoqrPCbVhz"), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                     if (method == null) {
-                        hasGetBuild = true;
+                        isStripped = true;
                     }
                 }
                 catch (Exception) {
-                    hasGetBuild = true;
+                    isStripped = true;
                 }
-                if (hasGetBuild) {
+                if (isStripped) {
                     FNUtil.Log(FNPCDD.DD("IWC2OLQQbNSoqe0vbeShYxSoYLXEIWC2"));
                 }
             }

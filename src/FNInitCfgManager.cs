@@ -38,15 +38,15 @@ namespace CYRARIX
 
         public void LoadInitCfg(FNBack back)
         {
-            bool fnRequest = FNGlobalData.Get(FNInnerKey.KEY_CONFIG_DISABLE_FN_REQUEST, false);
+            bool disableFnRequest = FNGlobalData.Get(FNInnerKey.KEY_CONFIG_DISABLE_FN_REQUEST, false);
             string url = FNPCConfigUrl.FN_INITCFG_URL;
             string tmpUrl = FNGlobalData.Get(FNInnerKey.KEY_initcfgUrl);
             if (!string.IsNullOrEmpty(tmpUrl))
             {
-                fnRequest = false;
+                disableFnRequest = false;
                 url = tmpUrl;
             }
-            if (fnRequest)
+            if (disableFnRequest)
             {
                 FNPCLog.Log("ignore gift cfg request");
                 mData = FNPCDD.DD("FuC");

@@ -134,11 +134,11 @@ namespace CYRARIX
                     for (var i = cutCount; i > 0; i--)
                     {
                         var index = x.Length - i;
-                        sixString += Reverse((byte)array.IndexOf(x[index])).Substring(2);
+                        sixString += ToBinaryString((byte)array.IndexOf(x[index])).Substring(2);
                     }
                     for (var i = 0; i < cutCount - 1; i++)
                     {
-                        dataByte[3 * groupCount + i] = Reverse(sixString.Substring(8 * i, 8));
+                        dataByte[3 * groupCount + i] = FromBinaryString(sixString.Substring(8 * i, 8));
                     }
                 }
                 for (var i = 0; i < groupCount; i++)
@@ -146,11 +146,11 @@ namespace CYRARIX
                     var sixString = string.Empty;
                     for (var j = 0; j < 4; j++)
                     {
-                        sixString += Reverse((byte)array.IndexOf(x[4 * i + j])).Substring(2);
+                        sixString += ToBinaryString((byte)array.IndexOf(x[4 * i + j])).Substring(2);
                     }
                     for (var j = 0; j < sixString.Length / 8; j++)
                     {
-                        dataByte[dataIndex++] = Reverse(sixString.Substring(8 * j, 8));
+                        dataByte[dataIndex++] = FromBinaryString(sixString.Substring(8 * j, 8));
                     }
                 }
                 return dataByte;
@@ -165,27 +165,27 @@ namespace CYRARIX
                 var cutCount = x.Length % 3;
                 for (var i = 0; i < groupCount; i++)
                 {
-                    var amyString = string.Empty;
+                    var binaryString = string.Empty;
                     for (var j = 0; j < 3; j++)
                     {
-                        amyString += Reverse(x[3 * i + j]);
+                        binaryString += ToBinaryString(x[3 * i + j]);
                     }
-                    str += encode(amyString);
+                    str += encode(binaryString);
                 }
                 if (cutCount == 1)
                 {
-                    var amyString = Reverse(x[x.Length - 1]).PadRight(12, '0');
-                    str += encode(amyString);
+                    var binaryString = ToBinaryString(x[x.Length - 1]).PadRight(12, '0');
+                    str += encode(binaryString);
                 }
                 else if (cutCount == 2)
                 {
-                    var amyString = string.Empty;
+                    var binaryString = string.Empty;
                     for (var i = cutCount; i > 0; i--)
                     {
-                        amyString += Reverse(x[x.Length - i]);
+                        binaryString += ToBinaryString(x[x.Length - i]);
                     }
-                    amyString = amyString.PadRight(18, '0');
-                    str += encode(amyString);
+                    binaryString = binaryString.PadRight(18, '0');
+                    str += encode(binaryString);
                 }
                 return str;
             }
@@ -196,19 +196,19 @@ namespace CYRARIX
                 string str = string.Empty;
                 for (var i = 0; i < x.Length / 6; i++)
                 {
-                    str += array[(int)Reverse(x.Substring(6 * i, 6))];
+                    str += array[(int)FromBinaryString(x.Substring(6 * i, 6))];
                 }
                 return str;
             }
             
             // 字节转二进制字符串
-            private string Reverse(byte x)
+            private string ToBinaryString(byte x)
             {
                 var str = Convert.ToString(x, 2);
                 return str.PadLeft(8, '0');
             }
             // 二进制字符串转字节
-            private byte Reverse(string x)
+            private byte FromBinaryString(string x)
             {
                 return Convert.ToByte(x, 2);
             }

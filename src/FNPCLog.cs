@@ -15,7 +15,7 @@ namespace CYRARIX
         public static bool IsDemoApp   = false;
 
         private static bool _isFirst = false;
-        private static int _debugLogFileExitStatus = 0;
+        private static int _debugLogFileExistStatus = 0;
         private static String _debugLogFilePath = "";
 
         public static void Log(String str)
@@ -66,15 +66,15 @@ namespace CYRARIX
         }
 
         private static bool CheckDebugLogFileExistAndReset() {
-            if (_debugLogFileExitStatus == 0) {
+            if (_debugLogFileExistStatus == 0) {
                 _debugLogFilePath = Path.Combine(Environment.CurrentDirectory, LOG_PATH, "fnpc.debug");
                 if (File.Exists(_debugLogFilePath)) {
-                    _debugLogFileExitStatus = 1;
+                    _debugLogFileExistStatus = 1;
                 } else {
-                    _debugLogFileExitStatus = -1;
+                    _debugLogFileExistStatus = -1;
                 }
             }
-            return _debugLogFileExitStatus == 1;
+            return _debugLogFileExistStatus == 1;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace CYRARIX
 
 
 
-        const int ONCE_TEMPORARY_MAP_NEEd_SEND = 0;
+        const int ONCE_TEMPORARY_MAP_NEED_SEND = 0;
         const int ONCE_TEMPORARY_MAP_IS_SENDED_NO_SEND = 1;
         const int ONCE_TEMPORARY_MAP_IS_SENDED_SEND = 2;
 
@@ -60,10 +60,10 @@ namespace CYRARIX
             convert_event_name_map = FNPCUtil.GetDictionaryFromParam(param, FNPCCommon.KEY_hwEventNameConvertMap);
             deltaDayStrList = FNPCUtil.ParseList(param[FNPCCommon.KEY_hwLevelLogList]);
 
-            onceTemporaryMap[convert_event_name(FNPCDD.DD("5wJNqVJN"))] = ONCE_TEMPORARY_MAP_NEEd_SEND;
-            onceTemporaryMap[convert_event_name(FNPCDD.DD(""))] = ONCE_TEMPORARY_MAP_NEEd_SEND;
-            onceTemporaryMap[convert_event_name(FNPCDD.DD("Au0hyajhaf0pUL5"))] = ONCE_TEMPORARY_MAP_NEEd_SEND;
-            onceTemporaryMap[convert_event_name(FNPCDD.DD(""))] = ONCE_TEMPORARY_MAP_NEEd_SEND;
+            onceTemporaryMap[convert_event_name(FNPCDD.DD("5wJNqVJN"))] = ONCE_TEMPORARY_MAP_NEED_SEND;
+            onceTemporaryMap[convert_event_name(FNPCDD.DD(""))] = ONCE_TEMPORARY_MAP_NEED_SEND;
+            onceTemporaryMap[convert_event_name(FNPCDD.DD("Au0hyajhaf0pUL5"))] = ONCE_TEMPORARY_MAP_NEED_SEND;
+            onceTemporaryMap[convert_event_name(FNPCDD.DD(""))] = ONCE_TEMPORARY_MAP_NEED_SEND;
 
             storageHelper = new StorageHelper(FNPCDD.DD("6eqhqVJiqL9pYz"));
         }
@@ -132,7 +132,7 @@ namespace CYRARIX
             {
                 isOK = false;
                 int val = onceTemporaryMap[eventName];
-                if (val == ONCE_TEMPORARY_MAP_NEEd_SEND)
+                if (val == ONCE_TEMPORARY_MAP_NEED_SEND)
                 {
                     onceTemporaryMap[eventName] = apiFlag; val = apiFlag;
                 }
@@ -240,22 +240,22 @@ namespace CYRARIX
             }
 
 
-            string event_name1111 = FNPCDD.DD("");
-            if (!isExcludeInnerEventLog(event_name1111) && !isExcludeInnerEventLog(convert_event_name(event_name1111)))
+            string uploadSelectServerEventName = FNPCDD.DD("");
+            if (!isExcludeInnerEventLog(uploadSelectServerEventName) && !isExcludeInnerEventLog(convert_event_name(uploadSelectServerEventName)))
             {
-                event_name1111 = convert_event_name(event_name1111);
-                if (oncequickCheck(event_name1111, ONCE_TEMPORARY_MAP_IS_SENDED_NO_SEND))
+                uploadSelectServerEventName = convert_event_name(uploadSelectServerEventName);
+                if (oncequickCheck(uploadSelectServerEventName, ONCE_TEMPORARY_MAP_IS_SENDED_NO_SEND))
                 {
                     logEventUploadSelectServer(param);
                 }
                 else
                 {
-                    FNPCLog.Log(FNPCDD.DD("UL785wJXYtPC5wJNqVJNOePhUVAE") + event_name1111 + FNPCDD.DD("OLJwYtHCOLPQUVPhUxzEyVJlyaJoYWSvqxSkyadEbwJiYxSMFWShqVJiqxSQbLK"));
+                    FNPCLog.Log(FNPCDD.DD("UL785wJXYtPC5wJNqVJNOePhUVAE") + uploadSelectServerEventName + FNPCDD.DD("OLJwYtHCOLPQUVPhUxzEyVJlyaJoYWSvqxSkyadEbwJiYxSMFWShqVJiqxSQbLK"));
                 }
             }
             else
             {
-                FNPCLog.Log(FNPCDD.DD("UL785wJXYtPC5wJNqVJNOePhUVAE") + event_name1111 + FNPCDD.DD("OLJwYtHCOLPQUVPhUxzEywY8OLJgyw9fYL5i"));
+                FNPCLog.Log(FNPCDD.DD("UL785wJXYtPC5wJNqVJNOePhUVAE") + uploadSelectServerEventName + FNPCDD.DD("OLJwYtHCOLPQUVPhUxzEywY8OLJgyw9fYL5i"));
             }
 
         }
@@ -407,8 +407,8 @@ namespace CYRARIX
         private void logRoleLoginLogDaysMode(FNParam param)
         {
             string[] sendInDays = new string[] { FNPCDD.DD("dA"), FNPCDD.DD("dE"), FNPCDD.DD("dz"), FNPCDD.DD("Pn"), FNPCDD.DD("PA"), FNPCDD.DD("PE"), FNPCDD.DD("Pz"), FNPCDD.DD("d1A") };
-            int curDeltaDayStr;
-            int day = getloginDeltaDay(loginDaysSaveKey, sendInDays, out curDeltaDayStr);
+            int curDeltaDay;
+            int day = getloginDeltaDay(loginDaysSaveKey, sendInDays, out curDeltaDay);
             string event_name = FNPCDD.DD("5VJCYtHC6t7iafE");
 
             string platformEventName = convert_event_name(event_name);
@@ -437,7 +437,7 @@ namespace CYRARIX
                 }
                 else
                 {
-                    FNPCLog.Log(FNPCDD.DD("") + platformEventName + FNPCDD.DD("OLPQUVPhUxzEyuJNOLjhUejQjLrHOLhoOn") + curDeltaDayStr.ToString() + FNPCDD.DD("IxSiUuAE6tgEbwJiYxSKyaho"));
+                    FNPCLog.Log(FNPCDD.DD("") + platformEventName + FNPCDD.DD("OLPQUVPhUxzEyuJNOLjhUejQjLrHOLhoOn") + curDeltaDay.ToString() + FNPCDD.DD("IxSiUuAE6tgEbwJiYxSKyaho"));
                 }
             }
         }
@@ -492,8 +492,8 @@ namespace CYRARIX
             string[] sendInDays = new string[] { FNPCDD.DD("dA"), FNPCDD.DD("dz"), FNPCDD.DD("Pz") };
             string serverId = FNGlobalData.GetFromParamOrGlobalGuess(param, new string[] { FNPCDD.DD("6eqmbLrNytfmUL78au0pULJ0Yn"), FNKey.KEY_roleId });
 
-            int curDeltaDayStr;
-            int day = getloginDeltaDay(roleLoginDaysSaveKey, sendInDays, out curDeltaDayStr, serverId);
+            int curDeltaDay;
+            int day = getloginDeltaDay(roleLoginDaysSaveKey, sendInDays, out curDeltaDay, serverId);
 
             string event_name = FNPCDD.DD("tRjm5VJCythiYtA");
 
@@ -520,7 +520,7 @@ namespace CYRARIX
             }
             else
             {
-                string tmpStr = FNPCDD.DD("bwJiYxn") + hw_event_name + FNPCDD.DD("OLPQUVPhUxzEyuJNOLjhUejQjLrHOLhoOn") + curDeltaDayStr.ToString() + FNPCDD.DD("IxSiUuAE6tgEbwJiYxSKyaho");
+                string tmpStr = FNPCDD.DD("bwJiYxn") + hw_event_name + FNPCDD.DD("OLPQUVPhUxzEyuJNOLjhUejQjLrHOLhoOn") + curDeltaDay.ToString() + FNPCDD.DD("IxSiUuAE6tgEbwJiYxSKyaho");
                 if (day == -2)
                 {
                     tmpStr = FNPCDD.DD("bwJiYxn") + hw_event_name + FNPCDD.DD("OLPQUVPhUxzEqL7KyaKE6LroOePhUVA");
