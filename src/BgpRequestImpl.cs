@@ -57,7 +57,7 @@ namespace CYRARIX
                     BGP.BgpResponse resp = new BGP.BgpResponse();
                     if (data != null)
                     {
-                        object respObj = data.getObj("_fn_response");
+                        object respObj = data.getObj(FNPCNet.KEY_RESPONSE);
                         if (respObj != null)
                         {
                             UnityWebRequest unityWebRequest = respObj as UnityWebRequest;
@@ -69,7 +69,7 @@ namespace CYRARIX
                     resp.msg = string.IsNullOrEmpty(resp.msg) ? msg : resp.msg;
                     if (code == 1)
                     {
-                        resp.data = data["_fn_response_data"];
+                        resp.data = data[FNPCNet.KEY_RESPONSE_DATA];
                         if (IsFailedResponse(data))
                         {
                             resp.state = BGP.BgpCode.FAIL;
@@ -122,7 +122,7 @@ namespace CYRARIX
                 response.exception = exception;
                 if (bgpBack != null)
                 {
-                    bgpBack(-1, excMs, response);
+                    bgpBack(BGP.BgpCode.FAIL, excMs, response);
                 }
             }
         }

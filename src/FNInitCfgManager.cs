@@ -14,7 +14,7 @@ namespace CYRARIX
         private const int SUCC = 2; //succ
         private const int FAIL = -10; //fail
 
-        private int cfgState = 0;
+        private int cfgState = NONE;
         private List<FNBack> waitBacks = new List<FNBack>();
 
         public void GetInitCfg(FNBack back = null)

@@ -22,9 +22,9 @@ namespace CYRARIX
         public FNPC4399PlatformBaseHaiwai()
         {
             CYRARIXClientPCImpl.Add(FNPCCommonAdapter.Create(true));
-            FNGlobalData.Put("__d_yd_open_app_log__", FNPCDD.DD("qe0fYA"));
-            FNGlobalData.Put("__d_yd_login_finish_log__", FNPCDD.DD("qe0fYA"));
-            FNGlobalData.Put("__d_fn_request__", FNPCDD.DD("qe0fYA"));
+            FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_OPEN_APP_LOG, FNPCDD.DD("qe0fYA"));
+            FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_YD_LOGIN_FINISH_LOG, FNPCDD.DD("qe0fYA"));
+            FNGlobalData.Put(FNInnerKey.KEY_CONFIG_DISABLE_FN_REQUEST, FNPCDD.DD("qe0fYA"));
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace CYRARIX
         public void init(FNParam param)
         {
 
-            FNGlobalData.PutFromParamIfNotEmpty(param, "hwUploadEmailUrl");
-            FNGlobalData.PutFromParamIfNotEmpty(param, "hwVKShareUrl");
+            FNGlobalData.PutFromParamIfNotEmpty(param, FNPCCommon.KEY_hwUploadEmailUrl);
+            FNGlobalData.PutFromParamIfNotEmpty(param, FNPCCommon.KEY_hwVKShareUrl);
         }
 
         [Preserve]
@@ -90,7 +90,7 @@ namespace CYRARIX
         [Preserve]
         public void hw_api_uploadEmail(FNParam param)
         {
-            String hwUploadEmailUrl = FNGlobalData.Get("hwUploadEmailUrl");
+            String hwUploadEmailUrl = FNGlobalData.Get(FNPCCommon.KEY_hwUploadEmailUrl);
             if (string.IsNullOrEmpty(hwUploadEmailUrl))
             {
                 hwUploadEmailUrl = FNPCCommon.DEFAULT_UPLOAD_EMAIL_URL;
@@ -146,7 +146,7 @@ namespace CYRARIX
 
             if (conv_key.ToLower().Equals(FNPCCommon.KEY_vk_moments))
             {
-                String url = FNGlobalData.Get("hwVKShareUrl");
+                String url = FNGlobalData.Get(FNPCCommon.KEY_hwVKShareUrl);
                 if (string.IsNullOrEmpty(url))
                 {
                     url = FNPCCommon.DEFAULT_VK_SHARE_URL;
@@ -329,15 +329,15 @@ namespace CYRARIX
         {
 
             FNParam defaultConfigParam = FNPCCommon.GetInitParam();
-            param[FNPCDD.DD("uq")] = param.get<int>(FNPCDD.DD("uq"), defaultConfigParam.get<int>("hwCustomerServicesWidth", 350)) + "";
-            param[FNPCDD.DD("6LJvYwQC")] = param.get<int>(FNPCDD.DD("6LJvYwQC"), defaultConfigParam.get<int>("hwCustomerServicesHeight", 600)) + "";
+            param[FNPCDD.DD("uq")] = param.get<int>(FNPCDD.DD("uq"), defaultConfigParam.get<int>(FNPCCommon.KEY_hwCustomerServicesWidth, 350)) + "";
+            param[FNPCDD.DD("6LJvYwQC")] = param.get<int>(FNPCDD.DD("6LJvYwQC"), defaultConfigParam.get<int>(FNPCCommon.KEY_hwCustomerServicesHeight, 600)) + "";
             param[FNPCDD.DD("qehzYA")] = FNPCDD.DD("6LJXbn");
             param[FNPCDD.DD("5KJ7")] = FNPCDD.DD("qe0fYA");
 
             string url = param[FNPCDD.DD("qa0X")];
             if (IsEmpty(url))
             {
-                url = defaultConfigParam.get("hwCustomerServicesUrl", FNPCCommon.DEFAULT_CUSTOMER_SERVICES_URL);
+                url = defaultConfigParam.get(FNPCCommon.KEY_hwCustomerServicesUrl, FNPCCommon.DEFAULT_CUSTOMER_SERVICES_URL);
             }
 
             FNParam paramEx = FNPCCommon.FillCommonParam(new FNParam());

@@ -46,7 +46,7 @@ namespace CYRARIX
 
         public void Init(FNParam param)
         {
-            MKTS_URL = FNPCUtil.GetParamGuessKV(param,"hwMktsUrl");
+            MKTS_URL = FNPCUtil.GetParamGuessKV(param, FNPCCommon.KEY_hwMktsUrl);
             if(string.IsNullOrEmpty(MKTS_URL))
             {
                 MKTS_URL = FNPCCommon.DEFAULT_MKTS_URL;

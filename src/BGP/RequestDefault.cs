@@ -26,7 +26,7 @@ namespace CYRARIX.BGP
                 BgpResponse responseData = new BgpResponse();
                 responseData.time = FNPCUtil.GetMilliseconds() - startTime;
                 if (data != null) {
-                    object response = data.getObj("_fn_response");
+                    object response = data.getObj(FNPCNet.KEY_RESPONSE);
                     if(response != null) {
                         UnityWebRequest unityWr = response as UnityWebRequest;
                         responseData.httpCode = unityWr.responseCode;
@@ -35,7 +35,7 @@ namespace CYRARIX.BGP
                 }
                 responseData.msg = string.IsNullOrEmpty(responseData.msg) ? msg: responseData.msg;
                 if(code == 1){
-                    responseData.data = data["_fn_response_data"];
+                    responseData.data = data[FNPCNet.KEY_RESPONSE_DATA];
                     responseData.state = BgpCode.SUCC;//成功
                 }else {
                     responseData.state = BgpCode.FAIL;

@@ -240,7 +240,7 @@ namespace CYRARIX.Share
         public static ShareItem createText(string text)
         {
             ShareItem des = new ShareItem();
-            des.shareType = "text";
+            des.shareType = ShareType.text;
             des.desc = text;
             return des;
         }
@@ -254,7 +254,7 @@ namespace CYRARIX.Share
         public static ShareItem createLink(string title, string desc, string link, string thumbPath)
         {
             ShareItem des = new ShareItem();
-            des.shareType = "link";
+            des.shareType = ShareType.link;
             des.title = title;
             des.desc = desc;
             des.link = link;
@@ -268,7 +268,7 @@ namespace CYRARIX.Share
         public static ShareItem createImage(string imagePath)
         {
             ShareItem des = new ShareItem();
-            des.shareType = "image";
+            des.shareType = ShareType.image;
             des.imagePath = imagePath;
             return des;
         }
@@ -280,7 +280,7 @@ namespace CYRARIX.Share
         public static ShareItem createImageWithText(string imagePath, string text)
         {
             ShareItem des = new ShareItem();
-            des.shareType = "imageWithText";
+            des.shareType = ShareType.image_with_text;
             des.imagePath = imagePath;
             des.desc = text;
             return des;
