@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using CYRARIX;
 using UnityEngine.Scripting;
 using UnityEngine;
 

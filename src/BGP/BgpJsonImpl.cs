@@ -29,7 +29,7 @@ namespace CYRARIX.BGP
             return _fnParams.get(key, "");
         }
 
-        public System.Collections.Generic.List<T> GetList(string key)
+        public List<T> GetList(string key)
         {
             if(null != _fnParams)
             {

@@ -28,7 +28,7 @@ namespace CYRARIX.BGP
             this.invalidTime = 7200L;
         }
 
-        public virtual System.Collections.Generic.Dictionary<string, string> ToMap()
+        public virtual Dictionary<string, string> ToMap()
         {
             Dictionary<string, string> map = new Dictionary<string, string>()
             {
@@ -40,7 +40,7 @@ namespace CYRARIX.BGP
             return map;
         }
 
-        public virtual CacheHostEntry MapToCacheHost(System.Collections.Generic.Dictionary<string, string> map)
+        public virtual CacheHostEntry MapToCacheHost(Dictionary<string, string> map)
         {
             if(null != map)
             {

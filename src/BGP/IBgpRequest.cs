@@ -4,6 +4,6 @@ namespace CYRARIX.BGP
 {
     public interface IBgpRequest
     {
-        void DoRequest(string curUrl, string type, BgpParam param, System.Action<int, string, BgpResponse> bgpBack);
+        void DoRequest(string curUrl, string type, BgpParam param, Action<int, string, BgpResponse> bgpBack);
     }
 }

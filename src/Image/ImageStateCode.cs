@@ -1,4 +1,3 @@
-using CYRARIX;
 using UnityEngine.Scripting;
 
 namespace CYRARIX.Image

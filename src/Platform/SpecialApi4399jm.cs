@@ -1,5 +1,4 @@
 using System;
-using CYRARIX;
 using CYRARIX.Share;
 using CYRARIX.Image;
 

@@ -1,5 +1,4 @@
 using System;
-using CYRARIX;
 
 namespace CYRARIX.Platform
 {

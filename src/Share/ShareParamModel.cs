@@ -1,5 +1,4 @@
 using System;
-using CYRARIX;
 using UnityEngine.Scripting;
 
 namespace CYRARIX.Share
